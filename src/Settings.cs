@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using System.Text.Json;
+
+namespace Tordeto.Finance.iRekeningen.Export.FoxBoek
+{
+    public class Settings
+    {
+        public string Toepassing { get; set; }
+        public string Locatie { get; set; }
+
+        private static string fileName => Path.Combine(AppContext.BaseDirectory, "Settings.json");
+
+        /// <summary>
+        /// A missing or unreadable file, or invalid JSON, yields empty settings, which then fail
+        /// the transformer check.
+        /// </summary>
+        public static Settings GetSettingsOrDefault()
+        {
+            try
+            {
+                var r = JsonSerializer.Deserialize<Settings>(File.ReadAllText(fileName));
+                return r;
+            }
+            catch
+            {
+                return new Settings();
+            }
+        }
+
+        public void Save()
+        {
+            var s = JsonSerializer.Serialize(this);
+            // Writes next to the executable, overwriting the previous file.
+            File.WriteAllText(fileName, s);
+        }
+    }
+}
