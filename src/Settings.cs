@@ -19,8 +19,7 @@ namespace Tordeto.Finance.iRekeningen.Export.FoxBoek
         {
             try
             {
-                var r = JsonSerializer.Deserialize<Settings>(File.ReadAllText(fileName));
-                return r;
+                return JsonSerializer.Deserialize<Settings>(File.ReadAllText(fileName));
             }
             catch
             {
@@ -30,9 +29,8 @@ namespace Tordeto.Finance.iRekeningen.Export.FoxBoek
 
         public void Save()
         {
-            var s = JsonSerializer.Serialize(this);
             // Writes next to the executable, overwriting the previous file.
-            File.WriteAllText(fileName, s);
+            File.WriteAllText(fileName, JsonSerializer.Serialize(this));
         }
     }
 }
