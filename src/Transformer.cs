@@ -91,7 +91,7 @@ namespace Tordeto.Finance.iRekeningen.Export.FoxBoek
             settings.ValidationFlags |= XmlSchemaValidationFlags.ProcessInlineSchema;
             settings.ValidationFlags |= XmlSchemaValidationFlags.ProcessSchemaLocation;
             settings.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
-            settings.ValidationEventHandler += new ValidationEventHandler(ValidationCallBack);
+            settings.ValidationEventHandler += ValidationCallBack;
             settings.Schemas.Add("http://schaubroeck.be/boekhouding/facturatie/vordering_import/0100", Path.Combine(AppContext.BaseDirectory, "ExportResources", "vordering_import_0100.xsd"));
 
             using var reader = XmlReader.Create(fileName, settings);
@@ -107,7 +107,7 @@ namespace Tordeto.Finance.iRekeningen.Export.FoxBoek
         private void ValidationCallBack(object sender, ValidationEventArgs args)
         {
             if (args.Severity == XmlSeverityType.Warning)
-                validationErrors.Add($"Warning: Matching schema not found.  No validation occurred." + args.Message);
+                validationErrors.Add("Warning: Matching schema not found.  No validation occurred." + args.Message);
             else
             if (args.Message.Contains("Opgepast, naam niet gevonden voor"))
             {
